@@ -1,5 +1,4 @@
 using UnityEngine;
-using CodeMonkey.Utils;
 using UnityEngine.UI;
 
 /// <summary>
