@@ -25,7 +25,7 @@ public class MainMenu : MonoBehaviour {
     [SerializeField] private TooltipTrigger infoTooltip;
     [SerializeField] private TooltipTrigger warningTooltip;
 
-    private string[] mapPaths;
+    private List<string> mapPaths = new List<string>();
 
     public void StartGame() {
         StartCoroutine(FadeToScene(1));
@@ -62,11 +62,11 @@ public class MainMenu : MonoBehaviour {
         }
 
         // Only PNG files in the folder are read.
-        mapPaths = Directory.GetFiles(Settings.customMapFolder, "*.png");
+        string[] files = Directory.GetFiles(Settings.customMapFolder, "*.png");
         Settings.customMaps = new List<Texture2D>();
 
-        for (int i = 0; i < mapPaths.Length; i++) {
-            byte[] bytes = File.ReadAllBytes(mapPaths[i]);
+        for (int i = 0; i < files.Length; i++) {
+            byte[] bytes = File.ReadAllBytes(files[i]);
             // LoadImage resizes the texture to the file's dimensions, so the 1×1 size is
             // temporary.
             Texture2D tex = new Texture2D(1, 1);
@@ -78,6 +78,8 @@ public class MainMenu : MonoBehaviour {
             } else {
                 tex.filterMode = FilterMode.Point;
                 Settings.customMaps.Add(tex);
+                // Kept in step with customMaps, so delete and edit reach the file of their own entry.
+                mapPaths.Add(files[i]);
             }
         }
     }

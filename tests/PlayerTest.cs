@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// Runs the Player's scenes and commands in-process, with custom maps in a temporary folder and a
+/// fixed random seed.
+/// </summary>
+public abstract class PlayerTest : IDisposable
+{
+    protected readonly StringBuilder log = new StringBuilder();
+    protected readonly string mapFolder = Path.Combine(Path.GetTempPath(), "maps-" + Guid.NewGuid().ToString("N"));
+
+    protected PlayerTest()
+    {
+        Directory.CreateDirectory(mapFolder);
+        Settings.customMapFolder = mapFolder;
+        Settings.customMaps = new List<Texture2D>();
+        Settings.selectedMap = null;
+        Settings.mapToEdit = null;
+        Settings.wipMapPath = "";
+        Settings.muteOn = false;
+        UnityEngine.Random.InitState(7);
+        Commands.output = s => log.AppendLine(s);
+        Commands.Start();
+    }
+
+    /// <summary>Runs the commands and returns what they printed.</summary>
+    protected string Run(params string[] commands)
+    {
+        int start = log.Length;
+        foreach (string command in commands) Commands.Run(command);
+        return log.ToString(start, log.Length - start);
+    }
+
+    /// <summary>Writes a PNG map: rows drawn top down, '#' land, '+' crossable water, anything else water.</summary>
+    protected string WriteMap(string file, params string[] rows)
+    {
+        Texture2D texture = new Texture2D(rows[0].Length, rows.Length);
+        Color[] pixels = new Color[texture.width * texture.height];
+        for (int y = 0; y < texture.height; y++)
+        {
+            for (int x = 0; x < texture.width; x++)
+            {
+                char c = rows[texture.height - 1 - y][x];
+                pixels[y * texture.width + x] = c == '#' ? Color.black : c == '+' ? Color.gray : Color.white;
+            }
+        }
+        texture.SetPixels(pixels);
+        string path = Path.Combine(mapFolder, file);
+        File.WriteAllBytes(path, texture.EncodeToPNG());
+        return path;
+    }
+
+    /// <summary>A map of water with a land rectangle and, given a gap, a crossing column splitting it.</summary>
+    protected static string[] Island(int width, int height, int margin = 2)
+    {
+        return Enumerable.Range(0, height).Select(y => new string(Enumerable.Range(0, width)
+            .Select(x => x >= margin && y >= margin && x < width - margin && y < height - margin ? '#' : '.').ToArray())).ToArray();
+    }
+
+    /// <summary>Active objects called name.</summary>
+    protected static List<GameObject> Named(string name)
+    {
+        return Engine.Objects.Where(go => go.name == name && go.activeInHierarchy).ToList();
+    }
+
+    /// <summary>From the menu into the game on the first map, with nations placed on the given tiles.</summary>
+    protected string StartGame(params (int x, int y)[] nations)
+    {
+        Run("press StartGame", "wait 1.5", "press spawnButton");
+        foreach (var (x, y) in nations) Run($"click {x} {y}");
+        return Run("press spawnDoneBtn", "press setupDoneBtn");
+    }
+
+    public void Dispose()
+    {
+        Directory.Delete(mapFolder, true);
+    }
+}
