@@ -68,12 +68,12 @@ public abstract class PlayerTest : IDisposable
         return Engine.Objects.Where(go => go.name == name && go.activeInHierarchy).ToList();
     }
 
-    /// <summary>From the menu into the game on the first map, with nations placed on the given tiles.</summary>
-    protected string StartGame(params (int x, int y)[] nations)
+    /// <summary>From the menu into the game on the first map, with nations placed on the given tiles and count nations in all.</summary>
+    protected string StartGame(int count, params (int x, int y)[] nations)
     {
         Run("press StartGame", "wait 1.5", "press spawnButton");
         foreach (var (x, y) in nations) Run($"click {x} {y}");
-        return Run("press spawnDoneBtn", "press setupDoneBtn");
+        return Run("press spawnDoneBtn", $"set nationCount {count}", "press setupDoneBtn");
     }
 
     public void Dispose()
