@@ -218,15 +218,14 @@ public static class Commands
         }
         Camera cam = Camera.main;
         if (cam == null) return;
-        string tile = "";
-        if (MapGrid != null || EditorGrid != null)
-        {
-            int x, y;
-            if (MapGrid != null) MapGrid.GetXY(cam.transform.position, out x, out y);
-            else EditorGrid.GetXY(cam.transform.position, out x, out y);
-            tile = " tile " + x + "," + y;
-        }
+        string tile = MapGrid != null ? " tile " + Tile(MapGrid, cam.transform.position) : EditorGrid != null ? " tile " + Tile(EditorGrid, cam.transform.position) : "";
         output("camera:" + tile + " size " + cam.orthographicSize.ToString("0.00", CultureInfo.InvariantCulture));
+    }
+
+    static string Tile<T>(SimpleGrid<T> grid, Vector3 position)
+    {
+        grid.GetXY(position, out int x, out int y);
+        return x + "," + y;
     }
 
     static string Describe(Component c)
@@ -234,7 +233,7 @@ public static class Commands
         string off = c is Selectable s && !s.interactable ? " (not interactable)" : "";
         switch (c)
         {
-            case TextMeshPro _: return null;
+            case TextMeshPro t: return t.text.Length > 0 && MapGrid != null ? c.name + ": " + t.text + " at tile " + Tile(MapGrid, (c.transform.parent ?? c.transform).position) : null;
             case TMP_Text t: return t.text.Length > 0 ? c.name + ": " + t.text : null;
             case Text t: return t.text.Length > 0 ? c.name + ": " + t.text : null;
             case Button _: return "[button] " + c.name + off;
