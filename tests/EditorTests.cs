@@ -72,10 +72,7 @@ public class EditorTests : PlayerTest
         Vector3 cam = Camera.main.transform.position;
         Assert.Equal(10f, cam.x, 1);
         Assert.Equal(10f, cam.y, 1);
-        Run("scroll 20", "wait 5");
-        Assert.Equal(3f, Camera.main.orthographicSize, 1);
-        Run("scroll -40", "key KeypadMinus", "wait 5");
-        Assert.Equal(35f, Camera.main.orthographicSize, 1);
+        AssertZoomStaysWithinLimits();
     }
 
     [Fact]

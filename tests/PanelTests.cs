@@ -200,10 +200,7 @@ public class PanelTests : PlayerTest
         Played(1);
         Run("hold LeftArrow 3", "hold DownArrow 3", "wait 3");
         Assert.True(Camera2D.magnitude < 0.1f);
-        Run("scroll 20", "wait 5");
-        Assert.Equal(3f, Camera.main.orthographicSize, 1);
-        Run("scroll -40", "key KeypadMinus", "wait 5");
-        Assert.Equal(35f, Camera.main.orthographicSize, 1);
+        AssertZoomStaysWithinLimits();
     }
 
     [Fact]

@@ -76,6 +76,15 @@ public abstract class PlayerTest : IDisposable
         return Run("press spawnDoneBtn", $"set nationCount {count}", "press setupDoneBtn");
     }
 
+    /// <summary>The wheel zooms in to 3 at the most, and the wheel and keypad minus out to 35.</summary>
+    protected void AssertZoomStaysWithinLimits()
+    {
+        Run("scroll 20", "wait 5");
+        Xunit.Assert.Equal(3f, Camera.main.orthographicSize, 1);
+        Run("scroll -40", "key KeypadMinus", "wait 5");
+        Xunit.Assert.Equal(35f, Camera.main.orthographicSize, 1);
+    }
+
     public void Dispose()
     {
         Directory.Delete(mapFolder, true);
