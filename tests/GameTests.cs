@@ -172,6 +172,87 @@ public class GameTests : PlayerTest
     }
 
     [Fact]
+    public void TakingCapitalsMovesThemToCoresDestroysNationsAndReturnsRevoltsAndCities()
+    {
+        WriteMap("island.png", Island(40, 30));
+        Commands.Start();
+        StartGame(2, (6, 6), (33, 20));
+        Run("wait 12", "key Space");
+        Nation a = At(6, 6), b = At(33, 20);
+        LandTile oldCapital = b.capital, core = Map.grid.GetValue(34, 21);
+        core.nation = b;
+        core.type = LandTile.Type.Core;
+        b.cores.Add(core);
+        a.wars.Clear();
+        b.wars.Clear();
+        a.wars.Add(new War(b, 100, false));
+        b.wars.Add(new War(a, 100, false));
+        Wars.Attack(a.capital, 6, 6, oldCapital.x, oldCapital.y);
+        Assert.Same(core, b.capital);
+        Assert.True(core.isCapital() && oldCapital.isEmpty() && b.cores.Count == 0);
+        Assert.Same(a, oldCapital.nation);
+        Assert.Empty(b.wars);
+        Assert.Empty(a.wars);
+        Assert.Single(a.cities);
+        a.wars.Add(new War(b, 100, false));
+        Wars.Attack(a.capital, 6, 6, core.x, core.y);
+        Assert.True(b.destroyed && b.destroyedBy == a && !Wars.activeNations.Contains(b));
+        Assert.Contains(b, a.destroyedKingdoms);
+        Assert.DoesNotContain(Map.GetLandTiles(), t => t.nation == b);
+
+        ActionService.ManualRevolt(a);
+        Nation revolt = Assert.Single(a.revoltedNations);
+        LandTile revoltCapital = revolt.capital;
+        a.wars.Add(new War(revolt, 100, true));
+        Wars.Attack(a.capital, 6, 6, revoltCapital.x, revoltCapital.y);
+        Assert.True(revolt.destroyed && revoltCapital.isCore() && revoltCapital.rightfulOwner == a);
+        Assert.Contains(revoltCapital, a.cores);
+
+        LandTile own = Map.grid.GetValue(20, 2), other = Map.grid.GetValue(21, 2);
+        own.nation = other.nation = null;
+        own.type = other.type = LandTile.Type.City;
+        own.rightfulOwner = a;
+        Wars.Attack(a.capital, 6, 6, 20, 2);
+        Wars.Attack(a.capital, 6, 6, 21, 2);
+        Assert.True(own.isCore() && a.cores.Contains(own));
+        Assert.True(other.isCity() && a.cities.Contains(other));
+    }
+
+    [Fact]
+    public void WarsDragAlliesInBreakAlliancesAttackedTooOftenAndEndAfterTheirLength()
+    {
+        WriteMap("island.png", Island(40, 30));
+        Commands.Start();
+        StartGame(3, (6, 6), (33, 6), (20, 24));
+        Run("wait 14", "key Space");
+        Nation a = At(6, 6), b = At(33, 6), c = At(20, 24);
+        foreach (Nation n in Wars.activeNations)
+        {
+            n.wars.Clear();
+            n.alliance = null;
+            n.revoltPercent = 0;
+        }
+        ActionService.ManualAlly(a, c);
+        ActionService.ManualAttack(a, b);
+        Assert.Contains(a.wars, w => w.enemy == b);
+        Assert.Contains(c.wars, w => w.enemy == b);
+        Assert.Equal(2f + 3 * a.cities.Count, a.revoltPercent);
+        Assert.Equal(2f + a.cities.Count, b.revoltPercent);
+        for (int i = 0; i < 3; i++) ActionService.ManualAttack(a, c);
+        Assert.Same(c, a.alliance);
+        ActionService.ManualAttack(a, c);
+        Assert.Null(a.alliance);
+        Assert.Null(c.alliance);
+        Assert.Contains("Alliance broken:and", PopupTexts());
+
+        foreach (War war in a.wars.Concat(b.wars).Concat(c.wars)) war.length = 0.5f;
+        float pressure = a.revoltPercent;
+        Run("key Space", "wait 1");
+        Assert.True(a.wars.Count == 0 && b.wars.Count == 0 && c.wars.Count == 0);
+        Assert.InRange(a.revoltPercent, 0, pressure - 0.04f);
+    }
+
+    [Fact]
     public void PauseMenuAsksBeforeRestartingOrQuitting()
     {
         WriteMap("island.png", Island(40, 30));

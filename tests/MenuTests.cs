@@ -36,15 +36,22 @@ public class MenuTests : PlayerTest
     public void CustomMapsComeFirstWithTheirOwnMaximumAndOversizedOnesWarn()
     {
         WriteMap("island.png", Island(30, 20));
+        WriteMap("mid.png", Enumerable.Repeat(new string('#', 101), 100).ToArray());
+        WriteMap("large.png", Enumerable.Repeat(new string('#', 160), 95).ToArray());
         WriteMap("big.png", Enumerable.Repeat(new string('.', 300), 201).ToArray());
         Commands.Start();
         string shown = Run("show");
         Assert.Contains("mapTitle: Custom Map", shown);
-        Assert.Contains("mapInfo: Land Area: 416", shown);
         Assert.Contains("warningTooltipMark: !", shown);
-        Assert.Equal(50, Settings.selectedMap.maxNations);
-        Assert.Single(Settings.customMaps);
-        Assert.Contains("mapTitle: Blank Map 1", Run("key D", "wait 0.5", "show"));
+        Assert.Equal(3, Settings.customMaps.Count);
+        var maxima = new System.Collections.Generic.Dictionary<int, int>();
+        for (int i = 0; i < 3; i++)
+        {
+            maxima[Settings.selectedMap.landArea] = Settings.selectedMap.maxNations;
+            Run("key D", "wait 0.5");
+        }
+        Assert.Equal(new[] { (416, 50), (10100, 75), (15200, 100) }, maxima.OrderBy(m => m.Key).Select(m => (m.Key, m.Value)));
+        Assert.Contains("mapTitle: Blank Map 1", Run("show"));
     }
 
     [Fact]
