@@ -13,13 +13,14 @@ using UnityEngine.UI;
 public static class Commands
 {
     public static Action<string> output = Console.WriteLine;
+    public static Action<string> errorOutput = Console.Error.WriteLine;
     public static bool stopped;
 
     /// <summary>Registers the scenes and loads scene 0.</summary>
     public static void Start()
     {
         Engine.log = s => output(s);
-        Engine.errorLog = Console.Error.WriteLine;
+        Engine.errorLog = s => errorOutput(s);
         Engine.Reset();
         stopped = false;
         Scenes.Register();
@@ -200,7 +201,7 @@ public static class Commands
     {
         EventSystem.pointerOverUI = true;
         try { action(); }
-        catch (Exception e) { Console.Error.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
+        catch (Exception e) { errorOutput(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
         Frames(1);
         EventSystem.pointerOverUI = false;
     }

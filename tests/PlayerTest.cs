@@ -12,6 +12,7 @@ using UnityEngine;
 public abstract class PlayerTest : IDisposable
 {
     protected readonly StringBuilder log = new StringBuilder();
+    protected readonly List<string> errors = new List<string>();
     protected readonly string mapFolder = Path.Combine(Path.GetTempPath(), "maps-" + Guid.NewGuid().ToString("N"));
 
     protected PlayerTest()
@@ -25,6 +26,7 @@ public abstract class PlayerTest : IDisposable
         Settings.muteOn = false;
         UnityEngine.Random.InitState(7);
         Commands.output = s => log.AppendLine(s);
+        Commands.errorOutput = errors.Add;
         Commands.Start();
     }
 
@@ -85,8 +87,10 @@ public abstract class PlayerTest : IDisposable
         Xunit.Assert.Equal(35f, Camera.main.orthographicSize, 1);
     }
 
+    /// <summary>No exception in the game, whatever the test did.</summary>
     public void Dispose()
     {
         Directory.Delete(mapFolder, true);
+        Xunit.Assert.Empty(errors);
     }
 }
