@@ -43,7 +43,7 @@ public static class Commands
                 case "drag": Drag((int)Number(words[1]), (int)Number(words[2]), (int)Number(words[3]), (int)Number(words[4])); break;
                 case "scroll": Scroll((int)Number(words[1])); break;
                 case "press": Press(words[1], words.Length > 2 ? (int)Number(words[2]) : 1); break;
-                case "set": SetValue(words[1], string.Join(" ", words.Skip(2))); break;
+                case "set": SetValue(words[1], Rest(line, words)); break;
                 case "hover": Point(words[1], true); break;
                 case "leave": Point(words[1], false); break;
                 case "show": Show(); break;
@@ -56,6 +56,13 @@ public static class Commands
         {
             output("cannot read: " + line.Trim());
         }
+    }
+
+    /// <summary>What follows the name, as typed: one space after the name, the rest kept.</summary>
+    static string Rest(string line, string[] words)
+    {
+        string rest = line.TrimStart().Substring(words[0].Length).TrimStart().Substring(words[1].Length);
+        return rest.StartsWith(" ") ? rest.Substring(1) : rest;
     }
 
     static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);
