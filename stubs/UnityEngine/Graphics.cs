@@ -188,7 +188,16 @@ namespace UnityEngine
     {
         public float orthographicSize = 5f;
 
-        public static Camera main => Engine.FindAll<Camera>().Find(c => c.enabled);
+        private static Camera found;
+
+        public static Camera main
+        {
+            get
+            {
+                if (found == null || !found.isActiveAndEnabled) found = Engine.FindAll<Camera>().Find(c => c.enabled);
+                return found;
+            }
+        }
 
         private float UnitsPerPixel => 2f * orthographicSize / Screen.height;
 

@@ -191,6 +191,7 @@ namespace UnityEngine
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
+            if (ReferenceEquals(newParent, parentTransform)) return;
             bool wasActive = gameObject.activeInHierarchy;
             Vector3 world = position;
             parentTransform?.children.Remove(this);

@@ -45,7 +45,16 @@ namespace UnityEngine.EventSystems
         /// <summary>Set by the Player while it acts on a UI control.</summary>
         public static bool pointerOverUI;
 
-        public static EventSystem current => Engine.FindAll<EventSystem>().Find(e => e.enabled);
+        private static EventSystem found;
+
+        public static EventSystem current
+        {
+            get
+            {
+                if (found == null || !found.isActiveAndEnabled) found = Engine.FindAll<EventSystem>().Find(e => e.enabled);
+                return found;
+            }
+        }
 
         public GameObject currentSelectedGameObject { get; private set; }
 
