@@ -262,7 +262,6 @@ namespace UnityEngine
             state.wait = state.routine.Current;
             state.frame = Time.frameCount;
             if (state.wait is WaitForSecondsRealtime real) state.until = Time.unscaledTime + real.seconds;
-            else if (state.wait is WaitForSeconds scaled) state.until = Time.time + scaled.seconds;
             return true;
         }
 
@@ -276,7 +275,6 @@ namespace UnityEngine
                 if (state.wait is WaitForEndOfFrame) ready = endOfFrame;
                 else if (endOfFrame) ready = false;
                 else if (state.wait is WaitForSecondsRealtime) ready = Time.unscaledTime >= state.until;
-                else if (state.wait is WaitForSeconds) ready = Time.time >= state.until;
                 else ready = state.frame < Time.frameCount;
                 if (ready && !Step(state)) coroutines.Remove(state);
             }
@@ -321,12 +319,6 @@ namespace UnityEngine
     public class Coroutine { }
 
     public class WaitForEndOfFrame { }
-
-    public class WaitForSeconds
-    {
-        public readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
 
     public class WaitForSecondsRealtime
     {

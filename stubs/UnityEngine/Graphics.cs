@@ -60,9 +60,6 @@ namespace UnityEngine
         /// <summary>What was set is what the texture now shows.</summary>
         public void Apply() => Array.Copy(pixels, applied, pixels.Length);
 
-        /// <summary>The pixels as last applied, what the screen would show.</summary>
-        public Color[] GetAppliedPixels() => (Color[])applied.Clone();
-
         public bool LoadImage(byte[] data)
         {
             Png png = Png.Open(data);
@@ -164,8 +161,6 @@ namespace UnityEngine
             if (positions.Length < points.Length) positionCount = points.Length;
             Array.Copy(points, positions, points.Length);
         }
-
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }

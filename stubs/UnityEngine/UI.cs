@@ -104,7 +104,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool blocksRaycasts = true;
-        public bool interactable = true;
     }
 }
 
@@ -234,18 +233,10 @@ namespace UnityEngine.UI
     {
         private float current;
 
-        public UnityEvent<float> onValueChanged { get; } = new UnityEvent<float>();
-
         public float value
         {
             get { return current; }
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (v == current) return;
-                current = v;
-                onValueChanged.Invoke(current);
-            }
+            set { current = Mathf.Clamp01(value); }
         }
     }
 
