@@ -81,6 +81,10 @@ public class Setup : MonoBehaviour
         this.nationCount.maxValue = Settings.selectedMap.maxNations;
         this.nationCount.value = Settings.numberOfNationsOnField;
 
+        // Taken from the map first, so last session's thresholds do not clamp the sliders below.
+        Settings.kingdomThreshold = Settings.selectedMap.defaultKingdomThreshold;
+        Settings.empireThreshold = Settings.selectedMap.defaultEmpireThreshold;
+
         this.kingdomSize.minValue = 0;
         // The kingdom threshold can never exceed the empire threshold; Update keeps the two slider
         // ranges linked every frame.

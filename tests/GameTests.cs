@@ -70,6 +70,12 @@ public class GameTests : PlayerTest
         Run("press setupDoneBtn", "wait 2");
         Assert.Equal(Settings.GameState.Active, Settings.gameState);
         Assert.Contains("yearText: Year: 2", Run("show"));
+
+        // A new session starts from the map's thresholds, whatever the last one set.
+        Run("key Escape", "press OnRestart", "press OnRestartConfirm", "wait 1.5", "press spawnDoneBtn", "set kingdomSize 0", "wait 0.1", "set empireSize 5");
+        shown = Run("key Escape", "press OnRestart", "press OnRestartConfirm", "wait 1.5", "press spawnDoneBtn", "show");
+        Assert.Contains("kSizeText: 700", shown);
+        Assert.Contains("eSizeText: 900", shown);
     }
 
     [Fact]
