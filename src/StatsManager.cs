@@ -255,7 +255,7 @@ public class StatsManager : MonoBehaviour
 
                 // The list is sorted descending, so the first entry is the largest and its bar is
                 // full, e.g. 400 and 100 give fills of 1 and 0.25.
-                float biggestArea = totalArea10[0].maxArea;
+                float biggestArea = totalArea10.Count > 0 ? totalArea10[0].maxArea : 0;
                 for (int i = 0; i < 10; ++i)
                 {
                     //We have a area record for the nation on this place
@@ -283,7 +283,7 @@ public class StatsManager : MonoBehaviour
             {
                 graphTitle.text = "Size";
 
-                float biggestArea = area10[0].area;
+                float biggestArea = area10.Count > 0 ? area10[0].area : 0;
                 for (int i = 0; i < 10; ++i)
                 {
                     //We have a area record for the nation on this place
@@ -310,7 +310,7 @@ public class StatsManager : MonoBehaviour
                 // Index of the largest of the ten smallest nations, which is used to scale the
                 // bars. With 14 nations this is 4; with 6 nations it is 0.
                 int minimumIndex = (area10.Count) - Mathf.Min(area10.Count, 10);
-                float biggestArea = area10[minimumIndex].area;
+                float biggestArea = area10.Count > 0 ? area10[minimumIndex].area : 0;
                 // i runs from 1 to 10, so Count - i walks backwards from the smallest nation, and
                 // bar 0 shows the smallest.
                 for (int i = 1; i < 11; ++i)
@@ -340,7 +340,7 @@ public class StatsManager : MonoBehaviour
             {
                 graphTitle.text = "Age";
 
-                float biggestAge = totalAge10[0].getAge();
+                float biggestAge = totalAge10.Count > 0 ? totalAge10[0].getAge() : 0;
                 for (int i = 0; i < 10; ++i)
                 {
                     //We have a age record for the nation on this place
@@ -364,7 +364,7 @@ public class StatsManager : MonoBehaviour
             {
                 graphTitle.text = "Age";
 
-                float biggestAge = age10[0].getAge();
+                float biggestAge = age10.Count > 0 ? age10[0].getAge() : 0;
                 for (int i = 0; i < 10; ++i)
                 {
                     //We have a age record for the nation on this place
@@ -391,7 +391,7 @@ public class StatsManager : MonoBehaviour
                 // Same as the area Min graph: scale to the oldest of the ten youngest and fill
                 // bars from the youngest upward.
                 int minimumIndex = (age10.Count) - Mathf.Min(age10.Count, 10);
-                float biggestArea = age10[minimumIndex].getAge();
+                float biggestArea = age10.Count > 0 ? age10[minimumIndex].getAge() : 0;
                 for (int i = 1; i < 11; ++i)
                 {
                     //We have a age record for the nation on this place

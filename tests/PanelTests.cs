@@ -128,6 +128,11 @@ public class PanelTests : PlayerTest
         shown = Run("press age", "show");
         Assert.DoesNotContain("graphTitle", shown);
         Assert.Contains("yearText: Year: 60", shown);
+
+        // With no nation left, each graph of the current rankings empties its bars.
+        Wars.activeNations.Clear();
+        Run("press size", "press SelectMax", "press SelectMin", "press age", "press SelectMax", "wait 1");
+        Assert.All(bars, b => Assert.Equal(0f, b.fillAmount));
     }
 
     [Fact]
