@@ -8,7 +8,7 @@ public class SteamAd : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler 
     [SerializeField] private Button steamButton = null;
     [SerializeField] private GameObject steamInfo = null;
 
-    private void Start() {
+    private void OnEnable() {
         steamInfo.SetActive(false);
 
         // Browser builds open the store page through a page-side function, other builds through

@@ -11,7 +11,7 @@ public class TimeAdjust : MonoBehaviour
     [SerializeField]
     private TextMeshProUGUI speedText;
 
-    void Start()
+    void OnEnable()
     {
         // Steps of 0.5 within the clamp allow only 0.5x, 1x, 1.5x and 2x.
         slower.onClick.AddListener(delegate { AdjustGameSpeed(-0.5f); });

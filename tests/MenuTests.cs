@@ -125,5 +125,11 @@ public class MenuTests : PlayerTest
         Assert.Contains("steamInfoText", Run("hover SteamAd", "show"));
         Assert.DoesNotContain("steamInfoText", Run("leave SteamAd", "show"));
         Assert.Contains("[open url] https://", Run("press steamButton"));
+
+        // Hidden and shown again, the button still opens the address.
+        GameObject panel = Named("storePanel").Single();
+        panel.SetActive(false);
+        panel.SetActive(true);
+        Assert.Contains("[open url] https://", Run("press steamButton"));
     }
 }

@@ -174,6 +174,13 @@ public class PanelTests : PlayerTest
         Assert.Equal(0f, Time.timeScale);
         Run("key Space");
         Assert.Equal(1f, Time.timeScale);
+
+        // Hidden and shown again, the panel's buttons still work.
+        GameObject panel = Named("TimeAdjust").Single();
+        panel.SetActive(false);
+        panel.SetActive(true);
+        Run("press faster");
+        Assert.Equal(1.5f, Time.timeScale);
     }
 
     [Fact]
