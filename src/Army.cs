@@ -68,11 +68,12 @@ public class Army : MonoBehaviour
 
     private void Tick()
     {
-        // If the tile is no longer held by this nation, Destroy runs only at frame end, so the
-        // rest of this tick still executes.
+        // If the tile is no longer held by this nation, the army goes and makes no attack. Destroy
+        // runs only at frame end, so the tick returns at once.
         if (land.nation != myNation)
         {
             Destroy(gameObject);
+            return;
         }
 
         bool isWithinOwnTerritory = Wars.IsWithinOwnTerritory(myNation, x, y);
@@ -85,6 +86,7 @@ public class Army : MonoBehaviour
         if (land.isEmpty() && land.attacks < 1)
         {
             Destroy(gameObject);
+            return;
         }
 
         Vector3 dir = Utils.GetRandom4Dir();

@@ -388,13 +388,14 @@ public class Wars : MonoBehaviour
             else
             {
                 // Both sides of a war are removed in the same frame once it runs out, because each
-                // nation holds its own War entry. Count is read while RemoveAll is still running,
-                // so the peace popup shows only when the nation's last war ends.
+                // nation holds its own War entry. Count stays unchanged while RemoveAll runs, so the
+                // wars left are counted down, and the peace popup shows only when the last one ends.
+                int warsLeft = wars;
                 curNation.wars.RemoveAll((War war) =>
                 {
                     if (Time.time - war.startTime > war.length || !activeNations.Contains(war.enemy))
                     {
-                        if (curNation.wars.Count == 1)
+                        if (--warsLeft == 0)
                         {
                             Instantiate(peacePopup).transform.position = Map.grid.GetWorldPosition(curNation.capital, false);
                         }
@@ -635,6 +636,7 @@ public class Wars : MonoBehaviour
                 //If target has cores left, move the capital there
                 if(target.nation.cores.Count > 0)
                 {
+                    target.nation.area--;
                     target.nation.capital = target.nation.cores[0];
                     target.nation.cores[0].type = LandTile.Type.Capital;
                     target.nation.cores.RemoveAt(0);

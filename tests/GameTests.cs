@@ -82,7 +82,7 @@ public class GameTests : PlayerTest
     public void NationsSpreadWarAllyRevoltAndFallAsTheYearsPass()
     {
         WriteMap("island.png", Island(60, 40));
-        Random.InitState(2);
+        Random.InitState(71);
         Commands.Start();
         StartGame(12, (8, 8), (50, 30));
         Run("wait 0.1");

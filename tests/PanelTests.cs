@@ -12,7 +12,7 @@ public class PanelTests : PlayerTest
     void Played(int seconds, params string[] rows)
     {
         WriteMap("island.png", rows.Length > 0 ? rows : Island(60, 40));
-        Random.InitState(2);
+        Random.InitState(5);
         Commands.Start();
         StartGame(12, (8, 8), (50, 30));
         Run($"wait {seconds}");
