@@ -29,7 +29,7 @@ public class BottomButtons : MonoBehaviour
         age.onValueChanged.AddListener(SelectAge);
         ActionService.pauseGame += UpdatePause;
     }
-    void OnDisable()
+    void OnDestroy()
     {
         pause.onValueChanged.RemoveAllListeners();
         armies.onValueChanged.RemoveAllListeners();

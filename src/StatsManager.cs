@@ -73,7 +73,7 @@ public class StatsManager : MonoBehaviour
         }
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
         ActionService.switchGraphGroup -= UpdateGroup;
 

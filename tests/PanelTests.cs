@@ -156,6 +156,12 @@ public class PanelTests : PlayerTest
         Run("press pause");
         Assert.True(Settings.gamePaused);
         Assert.Equal(1, Active("pauseIcon"));
+
+        // Hidden and shown again, the panels' toggles still work.
+        GameObject canvas = Named("statsCanvas").Single();
+        canvas.SetActive(false);
+        canvas.SetActive(true);
+        Assert.Contains("graphTitle: Size", Run("press size", "show"));
     }
 
     [Fact]

@@ -30,7 +30,7 @@ namespace UnityEngine
 
         internal class Callbacks
         {
-            public Action awake, start, update, lateUpdate, onEnable, onDisable;
+            public Action awake, start, update, lateUpdate, onEnable, onDisable, onDestroy;
         }
 
         private class CoroutineState
@@ -122,7 +122,7 @@ namespace UnityEngine
             Type type = b.GetType();
             if (!methodCache.TryGetValue(type, out MethodInfo[] methods))
             {
-                string[] names = { "Awake", "Start", "Update", "LateUpdate", "OnEnable", "OnDisable" };
+                string[] names = { "Awake", "Start", "Update", "LateUpdate", "OnEnable", "OnDisable", "OnDestroy" };
                 methods = new MethodInfo[names.Length];
                 for (int i = 0; i < names.Length; i++)
                 {
@@ -135,7 +135,8 @@ namespace UnityEngine
             return new Callbacks
             {
                 awake = Make(methods[0]), start = Make(methods[1]), update = Make(methods[2]),
-                lateUpdate = Make(methods[3]), onEnable = Make(methods[4]), onDisable = Make(methods[5])
+                lateUpdate = Make(methods[3]), onEnable = Make(methods[4]), onDisable = Make(methods[5]),
+                onDestroy = Make(methods[6])
             };
         }
 
@@ -228,6 +229,7 @@ namespace UnityEngine
             else if (obj is Component c)
             {
                 if (c is Behaviour b && b.awoken && b.enabled && c.gameObject.activeInHierarchy) Call(b.callbacks.onDisable, b);
+                if (c is Behaviour d && d.awoken) Call(d.callbacks.onDestroy, d);
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
@@ -237,7 +239,11 @@ namespace UnityEngine
         private static void MarkDestroyed(GameObject go)
         {
             go.destroyed = true;
-            foreach (Component c in go.components) c.destroyed = true;
+            foreach (Component c in go.components)
+            {
+                if (c is Behaviour b && b.awoken) Call(b.callbacks.onDestroy, b);
+                c.destroyed = true;
+            }
             foreach (Transform child in go.transform.children) MarkDestroyed(child.gameObject);
         }
 
