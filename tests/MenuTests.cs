@@ -127,9 +127,7 @@ public class MenuTests : PlayerTest
         Assert.Contains("[open url] https://", Run("press steamButton"));
 
         // Hidden and shown again, the button still opens the address.
-        GameObject panel = Named("storePanel").Single();
-        panel.SetActive(false);
-        panel.SetActive(true);
+        HideAndShow("storePanel");
         Assert.Contains("[open url] https://", Run("press steamButton"));
     }
 }

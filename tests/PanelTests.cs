@@ -158,9 +158,7 @@ public class PanelTests : PlayerTest
         Assert.Equal(1, Active("pauseIcon"));
 
         // Hidden and shown again, the panels' toggles still work.
-        GameObject canvas = Named("statsCanvas").Single();
-        canvas.SetActive(false);
-        canvas.SetActive(true);
+        HideAndShow("statsCanvas");
         Assert.Contains("graphTitle: Size", Run("press size", "show"));
     }
 
@@ -182,9 +180,7 @@ public class PanelTests : PlayerTest
         Assert.Equal(1f, Time.timeScale);
 
         // Hidden and shown again, the panel's buttons still work.
-        GameObject panel = Named("TimeAdjust").Single();
-        panel.SetActive(false);
-        panel.SetActive(true);
+        HideAndShow("TimeAdjust");
         Run("press faster");
         Assert.Equal(1.5f, Time.timeScale);
     }

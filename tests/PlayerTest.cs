@@ -70,6 +70,14 @@ public abstract class PlayerTest : IDisposable
         return Engine.Objects.Where(go => go.name == name && go.activeInHierarchy).ToList();
     }
 
+    /// <summary>Hides the active object called name and shows it again, as a panel is hidden and shown.</summary>
+    protected static void HideAndShow(string name)
+    {
+        GameObject panel = Named(name).Single();
+        panel.SetActive(false);
+        panel.SetActive(true);
+    }
+
     /// <summary>From the menu into the game on the first map, with nations placed on the given tiles and count nations in all.</summary>
     protected string StartGame(int count, params (int x, int y)[] nations)
     {
