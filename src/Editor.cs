@@ -57,7 +57,7 @@ public class Editor : MonoBehaviour
         {
             // Loading is deferred to the end of the first frame before the existing map is read
             // into the grid.
-            StartCoroutine(HH());
+            StartCoroutine(EditExistingMapAtEndOfFrame());
         }
         else
         {
@@ -93,7 +93,7 @@ public class Editor : MonoBehaviour
         brushSlider.onValueChanged.AddListener(SetBrushSize);
     }
 
-    IEnumerator HH()
+    IEnumerator EditExistingMapAtEndOfFrame()
     {
         yield return new WaitForEndOfFrame();
         EditExistingMap();
@@ -310,21 +310,21 @@ public class Editor : MonoBehaviour
         while (queue.Count > 0)
         {
             Vector2 c = queue[0];
-            int __x = (int)c.x;
-            int __y = (int)c.y;
+            int cellX = (int)c.x;
+            int cellY = (int)c.y;
             queue.RemoveAt(0);
 
             // Cells that were already changed, or that have another value, stop the spread;
             // duplicates in the queue are skipped here.
-            if (grid.GetValue((int)c.x, (int)c.y) != toColorId) continue;
+            if (grid.GetValue(cellX, cellY) != toColorId) continue;
             else
             {
                 recentlyBucketedPixels.Add(c);
-                grid.SetValue(__x, __y, colorId);
-                queue.Add(new Vector2(__x - 1, __y));
-                queue.Add(new Vector2(__x + 1, __y));
-                queue.Add(new Vector2(__x, __y - 1));
-                queue.Add(new Vector2(__x, __y + 1));
+                grid.SetValue(cellX, cellY, colorId);
+                queue.Add(new Vector2(cellX - 1, cellY));
+                queue.Add(new Vector2(cellX + 1, cellY));
+                queue.Add(new Vector2(cellX, cellY - 1));
+                queue.Add(new Vector2(cellX, cellY + 1));
             }
         }
 
