@@ -11,7 +11,7 @@ public class GridPathfinding {
     /// Straight 10 and diagonal 14 approximate 1 and √2 in whole numbers.
     /// </summary>
     private const int MOVE_STRAIGHT_COST = 10;
-    private const int MOVE_DIALOGAL_COST = 14;
+    private const int MOVE_DIAGONAL_COST = 14;
 
     private SimpleGrid<LandTile> grid;
     private List<LandTile> openList;
@@ -232,6 +232,6 @@ public class GridPathfinding {
         int yDistance = Mathf.Abs(a.y - b.y);
         int remaining = Mathf.Abs(xDistance - yDistance);
 
-        return MOVE_DIALOGAL_COST * Mathf.Min(xDistance, yDistance) + MOVE_STRAIGHT_COST * remaining;
+        return MOVE_DIAGONAL_COST * Mathf.Min(xDistance, yDistance) + MOVE_STRAIGHT_COST * remaining;
     }
 }
