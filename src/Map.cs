@@ -35,7 +35,7 @@ public class Map : MonoBehaviour {
         mapBorber.transform.position = Map.mapCenter;
         // The border sprite is 4 units larger than the map, so it extends 2 units past each edge.
         mapBorber.GetComponent<SpriteRenderer>().size = new Vector3(grid.width * grid.cellSize, grid.height * grid.cellSize) + new Vector3(4, 4);
-        int num = 0;
+        int landCount = 0;
         for (int i = 0; i < grid.width; i++)
         {
             for (int j = 0; j < grid.height; j++)
@@ -47,14 +47,14 @@ public class Map : MonoBehaviour {
                 landTile.land = (mapTexture.GetPixel(i, j).grayscale < 0.2f);
                 if (landTile.land)
                 {
-                    num++;
+                    landCount++;
                 }
                 grid.SetValue(i, j, landTile);
             }
         }
         // Raised only after every tile is set, so listeners see a complete grid.
         ActionService.GridInitialized();
-        Debug.Log((grid.width * grid.height).ToString() + " tiles, " + num.ToString() + " land tiles.");
+        Debug.Log((grid.width * grid.height).ToString() + " tiles, " + landCount.ToString() + " land tiles.");
         this.mesh = new Mesh();
         // 32-bit indices are needed because the per-tile mesh can exceed the 65535-vertex limit of
         // 16-bit indices.
@@ -175,7 +175,7 @@ public class Map : MonoBehaviour {
             {
                 // Quads are indexed column-major here, x * height + y, unlike the row-major
                 // texture path.
-                int num = i * grid.height + j;
+                int quadIndex = i * grid.height + j;
                 var landTile = grid.GetValue(i, j);
                 var shaderAlpha = 0.6f; // Default grayscale empty land
                 var shaderWarStatus = 0f; // Not at war
@@ -195,7 +195,7 @@ public class Map : MonoBehaviour {
                 }
                 Vector3 quadSize = grid.cellSize * new Vector3(1, 1);
                 Vector2 gridFillValue = new Vector2(shaderAlpha, shaderWarStatus);
-                Utils.AddToMeshArrays(vertices, uv, triangles, num, grid.GetWorldPosition(i, j, true), quadSize, gridFillValue, gridFillValue, updateMesh);
+                Utils.AddToMeshArrays(vertices, uv, triangles, quadIndex, grid.GetWorldPosition(i, j, true), quadSize, gridFillValue, gridFillValue, updateMesh);
             }
         }
         // The geometry does not change after the first build; later updates only rewrite the UVs.

@@ -21,14 +21,14 @@ public class NameGenerator : MonoBehaviour
 
     public string GetNameCodeAsString(int[] code)
     {
-        string letter = "";
+        string codeString = "";
 
         foreach (int i in code)
         {
-            letter += $"{i}_";
+            codeString += $"{i}_";
         }
 
-        return letter;
+        return codeString;
     }
 
     public string ParseNameCode(int[] code)

@@ -116,10 +116,10 @@ public class NationView : MonoBehaviour
             CancelRename();
         selectedNation = nation;
 
-        Color randomColor = selectedNation.color;
+        Color headerColor = selectedNation.color;
         // Panel header takes the nation colour at 80% opacity.
-        randomColor.a = 0.8f;
-        nationName.transform.parent.GetComponent<Image>().color = randomColor;
+        headerColor.a = 0.8f;
+        nationName.transform.parent.GetComponent<Image>().color = headerColor;
         UpdateKingdomList();
         UpdateSmallCrowns();
         // Stored so Update can tell when the nation is destroyed later and redraw the small

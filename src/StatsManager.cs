@@ -391,7 +391,7 @@ public class StatsManager : MonoBehaviour
                 // Same as the area Min graph: scale to the oldest of the ten youngest and fill
                 // bars from the youngest upward.
                 int minimumIndex = (age10.Count) - Mathf.Min(age10.Count, 10);
-                float biggestArea = age10.Count > 0 ? age10[minimumIndex].getAge() : 0;
+                float biggestAge = age10.Count > 0 ? age10[minimumIndex].getAge() : 0;
                 for (int i = 1; i < 11; ++i)
                 {
                     //We have a age record for the nation on this place
@@ -400,7 +400,7 @@ public class StatsManager : MonoBehaviour
                     {
                         buttonText.text = age10[age10.Count - i].name + " (" + Mathf.Round(age10[age10.Count - i].getAge()) + ")";
                         buttonText.color = age10[age10.Count - i].destroyed ? Color.white : Color.black;
-                        barImages[i - 1].fillAmount = age10[age10.Count - i].getAge() / biggestArea;
+                        barImages[i - 1].fillAmount = age10[age10.Count - i].getAge() / biggestAge;
                         barImages[i - 1].color = age10[age10.Count - i].color;
                     }
                     //We don't have records yet
