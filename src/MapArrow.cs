@@ -31,8 +31,7 @@ public class MapArrow : MonoBehaviour
             Vector3 bc = Vector3.Lerp(pointB.position, pointC.position, t * i);
             // Lerping the two interpolated points gives the curve point; at t=0.5 it sits halfway
             // between the midpoints of AB and BC.
-            Vector3 result = Vector3.Lerp(ab, bc, t * i);
-            points[i] = result;
+            points[i] = Vector3.Lerp(ab, bc, t * i);
         }
     }
 }
