@@ -228,8 +228,11 @@ namespace UnityEngine
             }
             else if (obj is Component c)
             {
-                if (c is Behaviour b && b.awoken && b.enabled && c.gameObject.activeInHierarchy) Call(b.callbacks.onDisable, b);
-                if (c is Behaviour d && d.awoken) Call(d.callbacks.onDestroy, d);
+                if (c is Behaviour b && b.awoken)
+                {
+                    if (b.enabled && c.gameObject.activeInHierarchy) Call(b.callbacks.onDisable, b);
+                    Call(b.callbacks.onDestroy, b);
+                }
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
